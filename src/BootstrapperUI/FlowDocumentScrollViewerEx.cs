@@ -1,0 +1,33 @@
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Markup;
+
+namespace BootstrapperUI
+{
+    public static class FlowDocumentScrollViewerEx
+    {
+        public static bool ReadFromFile(this FlowDocumentScrollViewer fDoc, string rtfFilePath)
+        {
+            var richTextBox = new RichTextBox();
+            richTextBox.Document = new FlowDocument();
+            // empty the element
+            fDoc.Document = new FlowDocument();
+
+            TextRange textRange = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
+            if (File.Exists(rtfFilePath) == false) return false;
+            using (FileStream fs = new FileStream(rtfFilePath, FileMode.OpenOrCreate))
+            {
+                textRange.Load(fs, DataFormats.Rtf);
+                fs.Close();
+            }
+            MemoryStream ms = new MemoryStream();
+            XamlWriter.Save(richTextBox, ms);
+            textRange.Save(ms, DataFormats.XamlPackage);
+            var xfRange = new TextRange(fDoc.Document.ContentStart, fDoc.Document.ContentEnd);
+            xfRange.Load(ms, DataFormats.XamlPackage);
+            return true;
+        }
+    }
+}
