@@ -21,6 +21,8 @@ namespace UnitTests
         [InlineData(0, true, true, false, false)]
         [InlineData(3010, true, true, false, false)]
         [InlineData(-2147024882, true, true, false, false)]
+        [InlineData(1638, false, true, false, false)]
+        [InlineData(1602, false, false, true, false)]
         [InlineData(-2147483648, false, false, true, false)]
         [InlineData(1601, false, false, false, true)]
         [InlineData(unchecked((int)0x80070070), false, false, false, true)]
@@ -50,6 +52,12 @@ namespace UnitTests
         {
             var result = new InstallerBootstrapperResult { ExitCode = 1, ResultDetail = "text" };
             Assert.Equal("1/text", result.ResultDetail);
+
+            result.Exception = new DirectoryNotFoundException();
+            Assert.Equal("1/DirectoryNotFoundException/-2147024893", result.ResultDetail);
+
+            result.ExceptionMessage = "msg";
+            Assert.Equal("1/DirectoryNotFoundException/msg/-2147024893", result.ResultDetail);
 
             Assert.Equal("-2147467259/5", InstallationHelpers.GetErrorCodes(new Win32Exception(5)));
             Assert.Equal("-2146233079/Timeout", InstallationHelpers.GetErrorCodes(new WebException("t", WebExceptionStatus.Timeout)));

@@ -53,16 +53,15 @@ namespace Intel.DSA.CommonCore.Helpers
         public const int SUCCESS_EXIT_CODE = 0;
 
         /// <summary>
-        /// Any code in this list counts as a successful install, including a pending reboot and
-        /// "already installed".
+        /// Any code in this list counts as a successful install, including a pending reboot;
+        /// "already installed" is only in SuccessExitCodesWithAlreadyInstalled.
         /// </summary>
         public static readonly int[] SuccessExitCodes = new int[]
         {
             SUCCESS_EXIT_CODE,
             ERROR_SUCCESS_REBOOT_INITIATED,
             ERROR_SUCCESS_REBOOT_REQUIRED,
-            DEFERRED_REBOOT_EXIT_CODE,
-            ALREADY_INSTALLED_EXIT_CODE
+            DEFERRED_REBOOT_EXIT_CODE
         };
 
         public static readonly int[] SuccessExitCodesWithAlreadyInstalled = new int[]
@@ -107,10 +106,6 @@ namespace Intel.DSA.CommonCore.Helpers
             return Array.IndexOf(UserCanceledExitCodes, exitCode) != -1;
         }
 
-        /// <summary>
-        /// USER_CANCELLED_INSTALL_EXIT_CODE (1602) is also listed here, so a 1602 result is both a
-        /// cancel and a disk-full result.
-        /// </summary>
         public static bool IsDiskFullExitCode(int exitCode)
         {
             switch (exitCode)
@@ -118,7 +113,6 @@ namespace Intel.DSA.CommonCore.Helpers
                 case 1601:
                 case 1605:
                 case 1307:
-                case USER_CANCELLED_INSTALL_EXIT_CODE:
                 case unchecked((int)0x80070070):
                     return true;
                 default:

@@ -12,7 +12,7 @@ namespace Intel.DSA.CommonCore.Helpers
         public int ExitCode { get; set; }
         /// <summary>
         /// When an Exception is set, the text set through this property is left out. The message
-        /// gets its own extra "/" prefix, so it appears after a double slash.
+        /// is an optional segment between the exception name and the error codes.
         /// </summary>
         public string ResultDetail
         {
@@ -20,7 +20,7 @@ namespace Intel.DSA.CommonCore.Helpers
             {
                 if (Exception != null)
                 {
-                    return string.Format("{0}/{1}/{2}/{3}", ExitCode, Exception.GetType().Name, !string.IsNullOrEmpty(ExceptionMessage) ? "/" + ExceptionMessage : string.Empty, GetErrorCodesInternal());
+                    return string.Format("{0}/{1}{2}/{3}", ExitCode, Exception.GetType().Name, !string.IsNullOrEmpty(ExceptionMessage) ? "/" + ExceptionMessage : string.Empty, GetErrorCodesInternal());
                 }
 
                 return string.Format("{0}/{1}", ExitCode, _resultDetail);
