@@ -18,6 +18,8 @@ using System.Windows.Threading;
 using static BootstrapperUI.Helpers;
 using LogLevel = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.LogLevel;
 
+[assembly: BootstrapperApplication(typeof(BootstrapperUI.BootstrapperUI))]
+
 namespace BootstrapperUI
 {
    /// <summary>

@@ -105,6 +105,15 @@ namespace BootstrapperUI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Setup ran into an unexpected error..
+        /// </summary>
+        internal static string GenericError {
+            get {
+                return ResourceManager.GetString("GenericError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to &apos;By clicking on Install, you agree to the terms of the License Agreement.&apos;.
         /// </summary>
         internal static string IAgree {
@@ -305,6 +314,15 @@ namespace BootstrapperUI.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Not supported.
+        /// </summary>
+        internal static string NotSupported {
+            get {
+                return ResourceManager.GetString("NotSupported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Processing.....
         /// </summary>
         internal static string Processing {
@@ -411,6 +429,15 @@ namespace BootstrapperUI.Resources {
         internal static string SetupProgress {
             get {
                 return ResourceManager.GetString("SetupProgress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This installer cannot run without its user interface..
+        /// </summary>
+        internal static string SilentModeUnsupported {
+            get {
+                return ResourceManager.GetString("SilentModeUnsupported", resourceCulture);
             }
         }
         

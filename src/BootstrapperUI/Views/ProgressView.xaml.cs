@@ -10,7 +10,7 @@ namespace BootstrapperUI.Views
       /// installState and hasMultiplePackages are passed straight through to the view model, which
       /// sets the progress display.
       /// </summary>
-      public ProgressView(BootstrapperApplication bootstrapper, RelayCommand cancelCommand, bool hasMultiplePackages, InstallState installState)
+      public ProgressView(BootstrapperApplication bootstrapper, RelayCommand cancelCommand, bool hasMultiplePackages, ViewModels.InstallState installState)
       {
          ProgressVM viewModel = new ProgressVM(bootstrapper, cancelCommand, hasMultiplePackages, installState);
          DataContext = viewModel;

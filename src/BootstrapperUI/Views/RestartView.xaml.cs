@@ -6,7 +6,7 @@ namespace BootstrapperUI.Views
 {
     public partial class RestartView : UserControl
     {
-        public RestartView(RelayCommand restartCommand, InstallState installState)
+        public RestartView(RelayCommand restartCommand, ViewModels.InstallState installState)
         {
             // The view model is assigned before InitializeComponent so bindings resolve against it
             // on first load.
