@@ -160,12 +160,7 @@ namespace BootstrapperUI
          {
             RecordException(ex, TelemetryCommonExitCodes.GenericError);
 
-            // The error is logged only when a telemetry send has already happened, which is the
-            // same condition RecordException uses.
-            if (RecordEventTelemetryTask != null)
-            {
-               Engine.Log(LogLevel.Error, $"BootstrapperUI.Run exception: 0x{ex.HResult:X8} {ex}");
-            }
+            Engine.Log(LogLevel.Error, $"BootstrapperUI.Run exception: 0x{ex.HResult:X8} {ex}");
          }
 
          try

@@ -832,10 +832,6 @@ namespace BootstrapperUI.ViewModels
                     _preCancelInstallerStage = InstallerStage;
                     InstallerStage = InstallerStage.ExecuteProgress;
 
-                    // If Cancel has already run, this saves CancellationPending. A declined prompt
-                    // then restores that value, and Cancel's own saved state is overwritten.
-                    _preCancelInstallState = _installState;
-
                     //set Result property to cancel if required
                     e.Result = HandleCancelRequest(InstallerStage.ExecuteProgress);
                 }
@@ -860,8 +856,6 @@ namespace BootstrapperUI.ViewModels
                     //used when requesting a cancel
                     _preCancelInstallerStage = InstallerStage;
                     InstallerStage = InstallerStage.ExecuteProgress;
-
-                    _preCancelInstallState = _installState;
 
                     //set Result property to cancel if required
                     e.Result = HandleCancelRequest(InstallerStage.Progress);
@@ -1166,9 +1160,9 @@ namespace BootstrapperUI.ViewModels
                     RecordCancel(0, stage);
                     return Result.Cancel;
                 }
-                // When the user says No, the stage and state that the progress handler saved just
-                // before this call are put back, so the run carries on as if nothing had been
-                // requested.
+                // When the user says No, the stage that the progress handler saved just before
+                // this call and the state that Cancel saved are put back, so the run carries on as
+                // if nothing had been requested.
                 InstallerStage = _preCancelInstallerStage;
                 _installState = _preCancelInstallState;
             }

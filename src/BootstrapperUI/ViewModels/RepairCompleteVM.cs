@@ -17,10 +17,8 @@ namespace BootstrapperUI.ViewModels
         {
             CloseCommand = closeCommand;
 
-            // The repair screen reuses the uninstall heading and removal text, so rewording those
-            // resources changes this screen too.
-            RepairComplete = Resources.Resources.UninstallComplete;
-            SoftwareRepaired = Resources.Resources.SoftwareRemoved;
+            RepairComplete = Resources.Resources.RepairComplete;
+            SoftwareRepaired = Resources.Resources.SoftwareRepaired;
             Close = Resources.Resources.Close;
         }
     }

@@ -4,8 +4,7 @@ using GalaSoft.MvvmLight.Command;
 namespace BootstrapperUI.ViewModels
 {
     /// <summary>
-    /// Completion screen shown after removal; its resources are also reused by the repair-complete
-    /// screen.
+    /// Completion screen shown after removal.
     /// </summary>
     public class UninstallCompleteVM : ViewModelBase
     {
