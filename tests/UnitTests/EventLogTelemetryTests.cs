@@ -14,6 +14,10 @@ namespace UnitTests
         {
             // Mono keeps a local event log in this folder; it is read before the first use.
             string folder = Path.Combine(Path.GetTempPath(), "unit-tests-eventlog");
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + folder);
         }
 

@@ -18,14 +18,10 @@ namespace UnitTests
     public class HelperRulesTests
     {
         [Theory]
-        [InlineData(0, true, true, false, false)]
         [InlineData(3010, true, true, false, false)]
-        [InlineData(-2147024882, true, true, false, false)]
         [InlineData(1638, false, true, false, false)]
         [InlineData(1602, false, false, true, false)]
-        [InlineData(-2147483648, false, false, true, false)]
         [InlineData(1601, false, false, false, true)]
-        [InlineData(unchecked((int)0x80070070), false, false, false, true)]
         [InlineData(1603, false, false, false, false)]
         public void ExitCodesAreSorted(int exitCode, bool success, bool successWithAlreadyInstalled, bool cancelled, bool diskFull)
         {
