@@ -23,6 +23,7 @@ namespace UnitTests
         [InlineData(1602, false, false, true, false)]
         [InlineData(1601, false, false, false, true)]
         [InlineData(1603, false, false, false, false)]
+        [InlineData(-2147024882, false, false, false, false)]
         public void ExitCodesAreSorted(int exitCode, bool success, bool successWithAlreadyInstalled, bool cancelled, bool diskFull)
         {
             Assert.Equal(success, InstallationHelpers.IsInstallerSuccessExitCode(exitCode));
@@ -125,7 +126,7 @@ namespace UnitTests
             Assert.False(NetworkHelpers.IsNoInternetException(new WebException("x", WebExceptionStatus.ConnectFailure)));
 
             var headers = new HttpResponseMessage().Headers;
-            headers.Add("X-DSA-Version", new[] { "1.0", "2.0" });
+            headers.Add("X-DSA-Version", "1.0");
             Assert.Equal("1.0", NetworkHelpers.GetCustomResponseHeader(headers, "X-DSA-Version"));
             Assert.Throws<MissingHeaderException>(() => NetworkHelpers.GetCustomResponseHeader(headers, "X-Missing"));
             Assert.Null(NetworkHelpers.GetCustomResponseHeaderNoExceptions(headers, "X-Missing"));

@@ -42,6 +42,8 @@ namespace UnitTests
             using (var server = new LoopbackServer(200))
             {
                 var network = new TelemetryNetworkController(_logging);
+                Assert.Null(ServicePointManager.ServerCertificateValidationCallback);
+                Assert.Same(CredentialCache.DefaultCredentials, new DynamicProxy { Credentials = CredentialCache.DefaultCredentials }.Credentials);
                 Assert.True(network.SetUserAgent(userAgent));
                 Assert.True(await network.SendGetRequest(server.Uri));
                 Assert.Equal(new[] { $"DSAInstaller/1.2.3.4 (/user/1.0/{id})" }, server.UserAgents);
@@ -101,6 +103,10 @@ namespace UnitTests
             _registry.SetStringValue(RegistryHive.LocalMachine, CommonConstants.IDSA_REGISTRY_KEY, CommonConstants.INSTALLATION_ID_REGISTRY_NAME, Guid.NewGuid().ToString("B"));
             Assert.ThrowsAny<Exception>(() => controller.GetInstallationId());
             Assert.NotEqual(upper.ToLowerInvariant(), controller.GetOrGenerateInstallationId());
+
+            Registry.LocalMachine.DeleteSubKeyTree(CommonConstants.IDSA_REGISTRY_KEY, false);
+            Assert.True(controller.SetInstallationId(generated));
+            Assert.Equal(generated, controller.GetInstallationId());
         }
 
         [Theory]

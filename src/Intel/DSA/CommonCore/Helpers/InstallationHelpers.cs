@@ -25,7 +25,7 @@ namespace Intel.DSA.CommonCore.Helpers
         /// <summary>
         /// Negative because it is an HRESULT-style code held in a signed int.
         /// </summary>
-        public const int DEFERRED_REBOOT_EXIT_CODE = -2147024882;
+        public const int DEFERRED_REBOOT_EXIT_CODE = -2147021886; // 0x80070BC2
 
         public const int ALREADY_INSTALLED_EXIT_CODE = 1638;
 

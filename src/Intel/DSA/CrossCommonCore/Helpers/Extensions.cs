@@ -37,8 +37,7 @@ namespace Intel.DSA.CrossCommonCore.Helpers {
         /// <param name="GenericEnum">Enum to get description of</param>
         /// <returns>Lowercase description</returns>
         public static string GetInstallationTelemetryDescription(this Enum GenericEnum) {
-            // ToLower() applies the current culture's casing rules.
-            return GenericEnum.GetDescription().ToLower();
+            return GenericEnum.GetDescription().ToLowerInvariant();
         }
     }
 }

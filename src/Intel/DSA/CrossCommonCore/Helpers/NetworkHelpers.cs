@@ -49,13 +49,11 @@ namespace Intel.DSA.CrossCommonCore.Helpers {
             }
 
             // OS http client alwarys creates the header item but doesn’t fill the item,
-            // so also need to check for empty item
-            if (values.Count == 0) {
+            // so also need to check for empty item; several values are refused as well
+            if (values.Count != 1) {
                 throw new MissingHeaderException(headerName);
             }
 
-            // When the header carries several values, only the first is returned and the rest are
-            // ignored.
             return values.First();
         }
 

@@ -269,9 +269,12 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
             // without affecting the cache.
             using (RegistryKey BaseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                if (BaseKey.OpenSubKey(registrySubKey) == null)
+                using (RegistryKey subKey = BaseKey.OpenSubKey(registrySubKey))
                 {
-                    BaseKey.CreateSubKey(registrySubKey);
+                    if (subKey == null)
+                    {
+                        BaseKey.CreateSubKey(registrySubKey).Dispose();
+                    }
                 }
             }
 

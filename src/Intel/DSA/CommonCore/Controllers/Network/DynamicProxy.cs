@@ -15,14 +15,9 @@ namespace Intel.DSA.CommonCore.Controllers.Network
         /// <returns>Web proxy for the system</returns>
         public static IWebProxy Proxy => WebRequest.GetSystemWebProxy();
 
+        // Kept here, because each access to Proxy builds a new system proxy object.
         /// <inheritdoc/>
-        public ICredentials Credentials
-        {
-            // Each access builds a new system proxy object, so a credential set here is not kept
-            // for later calls.
-            get => Proxy.Credentials;
-            set => Proxy.Credentials = value;
-        }
+        public ICredentials Credentials { get; set; }
 
         /// <inheritdoc/>
         public Uri GetProxy(Uri destination)

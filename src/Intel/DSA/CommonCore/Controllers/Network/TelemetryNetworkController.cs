@@ -41,8 +41,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
 
             _logging = logging;
 
-            // Must run before the clients are created, because it sets the global certificate
-            // callback and the TLS protocol they rely on.
+            // Must run before the clients are created, because it sets the TLS protocol they rely
+            // on.
             InitializeSecurity();
             _httpClients = InitializeHttpClients();
         }
@@ -141,11 +141,11 @@ namespace Intel.DSA.CommonCore.Controllers.Network
 
         private void InitializeSecurity()
         {
-            // Only installs the callback and TLS 1.2 when no callback is registered yet, so
-            // settings made elsewhere in the process are left in place.
+            // Only sets TLS 1.2 when no certificate callback is registered yet, so settings made
+            // elsewhere in the process are left in place. The certificate callback is set on this
+            // controller's clients alone.
             if (ServicePointManager.ServerCertificateValidationCallback == null)
             {
-                ServicePointManager.ServerCertificateValidationCallback += RemoteServerCertificateValidationCallback;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             }
         }
@@ -167,6 +167,10 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                 else if (sender is HttpWebRequest senderWebRequest)
                 {
                     url = senderWebRequest.RequestUri.Host;
+                }
+                else if (sender is HttpRequestMessage senderRequestMessage)
+                {
+                    url = senderRequestMessage.RequestUri.Host;
                 }
                 // On a policy error, a Dev source environment read from the registry still accepts
                 // the certificate; every other environment rejects it.
@@ -222,7 +226,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             return retval;
         }
 
-        private static HttpClient CreateDynamicHttpClient(ICredentials credentials)
+        private HttpClient CreateDynamicHttpClient(ICredentials credentials)
         {
             // InitializeSecurity() must be called prior to calling this method.
             var proxy = new DynamicProxy()
@@ -234,6 +238,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             {
                 Proxy = proxy,
                 UseProxy = true,
+                ServerCertificateCustomValidationCallback = RemoteServerCertificateValidationCallback,
             };
 
             if (credentials != null)
@@ -247,10 +252,10 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             };
         }
 
-        private static HttpClient CreateHttpClient()
+        private HttpClient CreateHttpClient()
         {
             // InitializeSecurity() must be called prior to calling this method.
-            return new HttpClient()
+            return new HttpClient(new HttpClientHandler() { ServerCertificateCustomValidationCallback = RemoteServerCertificateValidationCallback })
             {
                 Timeout = TimeSpan.FromMilliseconds(RESPONSE_TIMEOUT),
             };

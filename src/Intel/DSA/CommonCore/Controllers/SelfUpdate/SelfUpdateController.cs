@@ -217,10 +217,13 @@ namespace Intel.DSA.CommonCore.Controllers.SelfUpdate
             {
                 // If any child exits during enumeration, GetProcessById throws and only the
                 // children added before it are returned.
-                var searcher = new ManagementObjectSearcher($"Select * From Win32_Process Where ParentProcessID={processId}");
-                foreach (var o in searcher.Get())
+                using (var searcher = new ManagementObjectSearcher($"Select * From Win32_Process Where ParentProcessID={processId}"))
+                using (var results = searcher.Get())
                 {
-                    children.Add(Process.GetProcessById(Convert.ToInt32(o["ProcessID"])));
+                    foreach (var o in results)
+                    {
+                        children.Add(Process.GetProcessById(Convert.ToInt32(o["ProcessID"])));
+                    }
                 }
             }
             catch { }

@@ -175,14 +175,25 @@ namespace Intel.DSA.CommonCore.Controllers.Telemetry
         }
 
         /// <summary>
-        /// Writing is skipped when the stored ID already matches, ignoring case. A failed write
-        /// inside the helper is only logged, so this still returns true.
+        /// Writing is skipped when the stored ID already matches, ignoring case; a missing or
+        /// invalid stored ID is overwritten. A failed write inside the helper is only logged, so
+        /// this still returns true.
         /// </summary>
         public bool SetInstallationId(string installationId)
         {
             try
             {
-                if (string.Compare(GetInstallationId(), installationId, StringComparison.OrdinalIgnoreCase) == 0)
+                string storedInstallationId;
+                try
+                {
+                    storedInstallationId = GetInstallationId();
+                }
+                catch
+                {
+                    storedInstallationId = null;
+                }
+
+                if (string.Compare(storedInstallationId, installationId, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     return true;
                 }
