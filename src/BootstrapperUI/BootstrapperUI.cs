@@ -158,6 +158,11 @@ namespace BootstrapperUI
          }
          catch (Exception ex)
          {
+            if (Result == 0)
+            {
+               Result = ex.HResult;
+            }
+
             RecordException(ex, TelemetryCommonExitCodes.GenericError);
 
             Engine.Log(LogLevel.Error, $"BootstrapperUI.Run exception: 0x{ex.HResult:X8} {ex}");
@@ -316,9 +321,6 @@ namespace BootstrapperUI
 
       private void RecordException(Exception ex, TelemetryCommonExitCodes commonExitCode)
       {
-         // Skips reporting until some telemetry event has already been sent.
-         if (RecordEventTelemetryTask == null) return;
-
          string resultDetail = GetExceptionResultDetail(ex);
 
          RecordExceptionCommon(commonExitCode, resultDetail);

@@ -2,7 +2,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Markup;
 
 namespace BootstrapperUI
 {
@@ -17,14 +16,14 @@ namespace BootstrapperUI
 
             TextRange textRange = new TextRange(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
             if (File.Exists(rtfFilePath) == false) return false;
-            using (FileStream fs = new FileStream(rtfFilePath, FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(rtfFilePath, FileMode.Open, FileAccess.Read))
             {
                 textRange.Load(fs, DataFormats.Rtf);
                 fs.Close();
             }
             MemoryStream ms = new MemoryStream();
-            XamlWriter.Save(richTextBox, ms);
             textRange.Save(ms, DataFormats.XamlPackage);
+            ms.Position = 0;
             var xfRange = new TextRange(fDoc.Document.ContentStart, fDoc.Document.ContentEnd);
             xfRange.Load(ms, DataFormats.XamlPackage);
             return true;

@@ -497,10 +497,10 @@ namespace BootstrapperUI.ViewModels
                 else
                 {
                     _bootstrapper.Engine.Log(LogLevel.Standard, "Running in silent mode");
-                    // Silent uninstall goes ahead whenever the detected state is anything but
-                    // Error, Repairing or Cancelled, and the state is then forced to Uninstalling
-                    // so that OnApplyComplete reports an uninstall.
-                    if (LaunchAction.Uninstall == _bootstrapper.Command.Action &&
+                    // Silent uninstall goes ahead after a successful detection whenever the detected
+                    // state is anything but Error, Repairing or Cancelled, and the state is then
+                    // forced to Uninstalling so that OnApplyComplete reports an uninstall.
+                    if (e.Status >= 0 && LaunchAction.Uninstall == _bootstrapper.Command.Action &&
                         (_installState == InstallState.Uninstalling || _installState == InstallState.OlderVersion || _installState == InstallState.Installing))
                     {
                         // Auto-trigger uninstall plan in silent mode if not present (automatic)
@@ -596,9 +596,7 @@ namespace BootstrapperUI.ViewModels
                 // CancellationPending, but an Error state already recorded still wins.
                 var cancelled = _installState == InstallState.Cancelled || error; // prevent errors from being overwritten by command-thread 'cancelled'
                 // The state is set to Finished before the UI branch runs, so OnClosing lets the
-                // window close without the cancel prompt. The first two status checks below
-                // compare _installState with Finished, and that comparison is always true at this
-                // point.
+                // window close without the cancel prompt.
                 _installState = InstallState.Finished;
 
                 if (ShowingUi())
@@ -670,7 +668,7 @@ namespace BootstrapperUI.ViewModels
                         // anything else that is not a cancel gets an ordinary error and the
                         // failure screen. A known code never changes the screen, so the progress
                         // view stays up.
-                        if (e.Status == -2147023295 && (_installState == InstallState.Finished ||
+                        if (e.Status == -2147023295 && (currentInstallState == InstallState.Finished ||
                             currentInstallState == InstallState.Repairing ||
                             currentInstallState == InstallState.CancellationPending
                             || currentInstallState == InstallState.Installing ||
@@ -679,7 +677,7 @@ namespace BootstrapperUI.ViewModels
                             RecordSystemError(e.Status, InstallerStage.ApplyComplete, $"{(int) currentInstallState}");
                         }
                         else if (e.Status == -2147023278 &&
-                                 (_installState == InstallState.Finished ||
+                                 (currentInstallState == InstallState.Finished ||
                                   currentInstallState == InstallState.Repairing ||
                                   currentInstallState == InstallState.CancellationPending
                                   || currentInstallState == InstallState.Installing ||
@@ -739,7 +737,7 @@ namespace BootstrapperUI.ViewModels
                     else
                     {
                         if (e.Status == -2147023295 &&
-                            (_installState == InstallState.Finished ||
+                            (currentInstallState == InstallState.Finished ||
                              currentInstallState == InstallState.Repairing ||
                              currentInstallState == InstallState.CancellationPending
                                  || currentInstallState == InstallState.Installing ||
@@ -748,7 +746,7 @@ namespace BootstrapperUI.ViewModels
                             RecordSystemError(e.Status, InstallerStage.ApplyComplete, $"{(int)currentInstallState}");
                         }
                         else if (e.Status == -2147023278 &&
-                                 (_installState == InstallState.Finished ||
+                                 (currentInstallState == InstallState.Finished ||
                                   currentInstallState == InstallState.Repairing ||
                                   currentInstallState == InstallState.CancellationPending
                                   || currentInstallState == InstallState.Installing ||
