@@ -73,8 +73,6 @@ namespace Intel.DSA.CommonCore.Controllers
         /// </summary>
         private static bool IsDevBuild(System.Version version)
         {
-            version?.ToString();
-
             return false;
         }
 

@@ -88,14 +88,14 @@ namespace Intel.DSA.CrossCommonCore.Helpers {
             // the six listed connection-level failures. Any other status, such as ProtocolError
             // for an HTTP error response, returns false.
             return ex is HttpRequestException
-                && ex.InnerException is WebException
+                && ex.InnerException is WebException webException
                 && (
-                  ((WebException)ex.InnerException).Status == WebExceptionStatus.ConnectFailure
-                   || ((WebException)ex.InnerException).Status == WebExceptionStatus.NameResolutionFailure
-                   || ((WebException)ex.InnerException).Status == WebExceptionStatus.Timeout
-                   || ((WebException)ex.InnerException).Status == WebExceptionStatus.SendFailure
-                   || ((WebException)ex.InnerException).Status == WebExceptionStatus.ConnectionClosed
-                   || ((WebException)ex.InnerException).Status == WebExceptionStatus.ReceiveFailure);
+                  webException.Status == WebExceptionStatus.ConnectFailure
+                   || webException.Status == WebExceptionStatus.NameResolutionFailure
+                   || webException.Status == WebExceptionStatus.Timeout
+                   || webException.Status == WebExceptionStatus.SendFailure
+                   || webException.Status == WebExceptionStatus.ConnectionClosed
+                   || webException.Status == WebExceptionStatus.ReceiveFailure);
         }
 
         /// <summary>

@@ -267,13 +267,13 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
         {
             // Opens its own base key instead of the cached one, so the using block can dispose it
             // without affecting the cache.
-            using (RegistryKey BaseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using (RegistryKey subKey = BaseKey.OpenSubKey(registrySubKey))
+                using (RegistryKey subKey = baseKey.OpenSubKey(registrySubKey))
                 {
                     if (subKey == null)
                     {
-                        BaseKey.CreateSubKey(registrySubKey).Dispose();
+                        baseKey.CreateSubKey(registrySubKey).Dispose();
                     }
                 }
             }

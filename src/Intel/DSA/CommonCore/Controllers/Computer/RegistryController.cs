@@ -70,16 +70,16 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                 case RegistryValueKind.MultiString:
                     // Comparison is ordinal and element by element, so the same strings in a
                     // different order do not match.
-                    string[] values1 = (string[])value;
-                    string[] values2 = (string[])actualValue;
-                    if (values1.Length != values2.Length)
+                    string[] expectedStrings = (string[])value;
+                    string[] actualStrings = (string[])actualValue;
+                    if (expectedStrings.Length != actualStrings.Length)
                     {
                         return false;
                     }
 
-                    for (int i = 0; i < values1.Length; i++)
+                    for (int i = 0; i < expectedStrings.Length; i++)
                     {
-                        if (values1[i] != values2[i])
+                        if (expectedStrings[i] != actualStrings[i])
                         {
                             return false;
                         }
@@ -88,16 +88,16 @@ namespace Intel.DSA.CommonCore.Controllers.Computer
                     return true;
                 case RegistryValueKind.Binary:
                 case RegistryValueKind.None:
-                    byte[] values3 = (byte[])value;
-                    byte[] values4 = (byte[])actualValue;
-                    if (values3.Length != values4.Length)
+                    byte[] expectedBytes = (byte[])value;
+                    byte[] actualBytes = (byte[])actualValue;
+                    if (expectedBytes.Length != actualBytes.Length)
                     {
                         return false;
                     }
 
-                    for (int i = 0; i < values3.Length; i++)
+                    for (int i = 0; i < expectedBytes.Length; i++)
                     {
-                        if (values3[i] != values4[i])
+                        if (expectedBytes[i] != actualBytes[i])
                         {
                             return false;
                         }

@@ -105,7 +105,7 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                 {
                     try
                     {
-                        await SendHeadRequestAsync(httpClient, requestUri);
+                        await SendGetRequestAsync(httpClient, requestUri);
                         return true;
                     }
                     catch (HttpRequestException httpex)
@@ -261,9 +261,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
             };
         }
 
-        private async Task SendHeadRequestAsync(HttpClient httpClient, Uri requestUri)
+        private async Task SendGetRequestAsync(HttpClient httpClient, Uri requestUri)
         {
-            // Despite the method's name, the request sent is a GET.
             using (HttpResponseMessage response = await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, requestUri)))
             {
                 string requestInformation = $"Request - Url: {requestUri};UserAgent: {httpClient.DefaultRequestHeaders.UserAgent};Verb: GET";
@@ -282,8 +281,8 @@ namespace Intel.DSA.CommonCore.Controllers.Network
                 {
                     // Runs on both success and failure, so every completed request and its status
                     // code are logged.
-                    _logging.TraceInformation(requestInformation, GetType(), nameof(SendHeadRequestAsync));
-                    _logging.TraceInformation(responseInformation, statusCode, GetType(), nameof(SendHeadRequestAsync));
+                    _logging.TraceInformation(requestInformation, GetType(), nameof(SendGetRequestAsync));
+                    _logging.TraceInformation(responseInformation, statusCode, GetType(), nameof(SendGetRequestAsync));
                 }
             }
         }

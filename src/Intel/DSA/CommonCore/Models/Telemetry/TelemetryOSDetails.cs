@@ -92,13 +92,11 @@ namespace Intel.DSA.CommonCore.Models.Telemetry {
         /// <param name="valueName">Name of the OS registry entry</param>
         /// <returns>Returns the registry data or null value</returns>
         private string GetOSValueFromRegistry(IBaseRegistry registry, string valueName) {
-            string data;
             try {
                 // Reads under HKLM SOFTWARE\Microsoft\Windows NT\CurrentVersion. Any exception
                 // from GetStringValue is caught and null is returned; what a missing value yields
                 // depends on GetStringValue itself.
-                data = registry.GetStringValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", valueName);
-                return data;
+                return registry.GetStringValue(RegistryHive.LocalMachine, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", valueName);
             }
             catch {
             }
@@ -111,12 +109,10 @@ namespace Intel.DSA.CommonCore.Models.Telemetry {
         /// <param name="registry">BaseRegistryController object</param>
         /// <returns>Returns the registry data or null value</returns>
         private string GetOsIdValueFromRegistry(IBaseRegistry registry) {
-            string data;
             try {
                 // Reads the value named by Common.IDSA_OS_ID_REGISTRY_NAME from the product's own
                 // key, not the Windows key used for the other fields.
-                data = registry.GetStringValue(RegistryHive.LocalMachine, @"Software\Intel\Driver and Support Assistant", Common.IDSA_OS_ID_REGISTRY_NAME);
-                return data;
+                return registry.GetStringValue(RegistryHive.LocalMachine, @"Software\Intel\Driver and Support Assistant", Common.IDSA_OS_ID_REGISTRY_NAME);
             }
             catch {
             }
