@@ -100,8 +100,7 @@ namespace BootstrapperUI.ViewModels
             var propertyInfo = type.GetProperty(propertyName);
             if (propertyInfo == null)
                 return null;
-            var value = propertyInfo.GetValue(null) as string;
-            return value;
+            return propertyInfo.GetValue(null) as string;
         }
 
         /// <summary>

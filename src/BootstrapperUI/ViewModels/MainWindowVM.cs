@@ -883,11 +883,11 @@ namespace BootstrapperUI.ViewModels
                     {
                         e.Result = Result.Cancel;
                     }
-                    else if (e.ErrorCode == 1223)
+                    else if (e.ErrorCode == InstallationHelpers.USER_CANCELLED_OPERATION_EXIT_CODE)
                     {
                         e.Result = Result.Cancel;
                         _installState = InstallState.Cancelled;
-                        BootstrapperUI.Result = 1223;
+                        BootstrapperUI.Result = InstallationHelpers.USER_CANCELLED_OPERATION_EXIT_CODE;
                         RecordCancel(0, InstallerStage.Error, "1223");
 
                         // The cancelled screen is posted even in silent mode, because this branch
@@ -914,7 +914,7 @@ namespace BootstrapperUI.ViewModels
 
                         // Only these pairs of error type and code are filed as system errors or
                         // blocks. Any other combination is recorded as an ordinary error.
-                        if (e.ErrorType == ErrorType.Elevate && e.ErrorCode == 1602)
+                        if (e.ErrorType == ErrorType.Elevate && e.ErrorCode == InstallationHelpers.USER_CANCELLED_INSTALL_EXIT_CODE)
                         {
                             RecordSystemError(e.ErrorCode, InstallerStage.Error, errorDetail);
                         }
@@ -996,7 +996,7 @@ namespace BootstrapperUI.ViewModels
             _bootstrapper.Engine.Plan(LaunchAction.Uninstall);
             _interactionService.RunOnUIThread(() =>
             {
-                InstallationUserControl = new ProgressView(_bootstrapper, _cancelCommand, /*isIMIinstalling*/ false, _installState);
+                InstallationUserControl = new ProgressView(_bootstrapper, _cancelCommand, /*hasMultiplePackages*/ false, _installState);
                 VersionDivider = Visibility.Visible;
             });
         }
@@ -1015,7 +1015,7 @@ namespace BootstrapperUI.ViewModels
             _bootstrapper.Engine.Plan(LaunchAction.Repair);
             _interactionService.RunOnUIThread(() =>
             {
-                InstallationUserControl = new ProgressView(_bootstrapper, _cancelCommand, /*isIMIinstalling*/ false, _installState);
+                InstallationUserControl = new ProgressView(_bootstrapper, _cancelCommand, /*hasMultiplePackages*/ false, _installState);
                 VersionDivider = Visibility.Visible;
             });
         }
@@ -1147,7 +1147,7 @@ namespace BootstrapperUI.ViewModels
                     _installState = InstallState.Cancelled;
                     // 1223 is the result recorded for a user cancel. OnError uses the same number
                     // when the engine reports this code.
-                    BootstrapperUI.Result = 1223;
+                    BootstrapperUI.Result = InstallationHelpers.USER_CANCELLED_OPERATION_EXIT_CODE;
 
                     _interactionService.RunOnUIThread(() =>
                     {
